@@ -20,7 +20,6 @@ namespace euBP
                 if (bool.TryParse(sv10, out ServerV10))
                 {
                     sv10 = String.Empty;
-                    t--;
                 }
 
                 var Mandant = uint.Parse(args[t++]);
