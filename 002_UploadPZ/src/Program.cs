@@ -151,7 +151,7 @@ namespace UploadPZ
                                 var stichtag = DateTime.Parse(args[index++]);
                                 
                                 //#8
-                                var bTest = args.Length > 7 ? args[index] : string.Empty;
+                                var bTest = args.Length > index ? args[index] : string.Empty;
                                 Console.WriteLine("Aufruf Upload");
                                 lokeGlobal.DoUploadHybrid(hybridUploadMode, projId, uploadPath, stichtag, bTest);
                             }
