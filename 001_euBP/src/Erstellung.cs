@@ -17,10 +17,7 @@ namespace euBP
         /// </summary>
         public Erstellung(string Servername, string sv10, string Employees, uint Mandant, int Year_Start, int Year_End, DateTime Date_Start, DateTime Date_End, List<string> Empl_List)
         {
-            var builder = new NpgsqlConnectionStringBuilder { Host = Servername };
-            if (!String.IsNullOrEmpty(sv10))
-                builder.Database = sv10;
-
+            var builder = new NpgsqlConnectionStringBuilder { Host = Servername, Database = sv10 };
             using (var connection = new NpgsqlConnection(builder.ConnectionString))
             using (var command = new NpgsqlCommand(
                 "SELECT mandant, personalnummer, name, jahr, datum, lohnart, betrag FROM abrechnung " +
