@@ -7,10 +7,12 @@ namespace Tests
     public class UploadPZTests : IDisposable
     {
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "UploadPZ-" + Guid.NewGuid());
+        private readonly string _up;
 
         // Tracing stays on in every test, so each run sets the log file anew.
         public UploadPZTests()
         {
+            _up = Path.Combine(_dir, "up");
             Directory.CreateDirectory(Path.Combine(_dir, "Daten"));
             Environment.SetEnvironmentVariable("eServerDataPath", _dir);
             WriteIni(String.Empty);
@@ -28,8 +30,8 @@ namespace Tests
 
         private string[] Run(string args)
         {
-            Programs.Main("UploadPZ", "UploadPZ.Program", args.Replace("{up}", Path.Combine(_dir, "up")).Split(' '));
-            return File.ReadAllLines(Path.Combine(_dir, "up", "Dateien", "7.txt"));
+            Programs.Main("UploadPZ", "UploadPZ.Program", args.Replace("{up}", _up).Split(' '));
+            return File.ReadAllLines(Path.Combine(_up, "Dateien", "7.txt"));
         }
 
         [Theory]
@@ -38,22 +40,22 @@ namespace Tests
         [InlineData("original false stichtag 7 {up} 2024-03-01 ja", "False;7;{up};2024-03-01;ja")]
         public void EachModeUploadsItsArguments(string args, string upload)
         {
-            Assert.Equal(new[] { upload.Replace("{up}", Path.Combine(_dir, "up")) }, Run(args));
+            Assert.Equal(new[] { upload.Replace("{up}", _up) }, Run(args));
         }
 
         [Fact]
         public void TracingLogsTheArgumentsInTheServerDataPath()
         {
             Run("original SBN42 true request 7 {up} 2024-01-01 2024-01-31");
-            Assert.Contains("original SBN42 true request 7 " + Path.Combine(_dir, "up") + " 2024-01-01 2024-01-31", File.ReadAllText(Path.Combine(_dir, "Daten", "UploadPZ.log")));
+            Assert.Contains("original SBN42 true request 7 " + _up + " 2024-01-01 2024-01-31", File.ReadAllText(Path.Combine(_dir, "Daten", "UploadPZ.log")));
         }
 
         [Fact]
         public void UnknownLogicUploadsNothingAndLogsToTheIniPath()
         {
             WriteIni("[Early Access]\nDatenUploadPfad=" + _dir + "\n");
-            Programs.Main("UploadPZ", "UploadPZ.Program", "unbekannt", "SBN42", "true", "request", "7", Path.Combine(_dir, "up"), "2024-01-01", "2024-01-31");
-            Assert.False(Directory.Exists(Path.Combine(_dir, "up")));
+            Programs.Main("UploadPZ", "UploadPZ.Program", "unbekannt", "SBN42", "true", "request", "7", _up, "2024-01-01", "2024-01-31");
+            Assert.False(Directory.Exists(_up));
             Assert.Contains("Failed to open the library.", File.ReadAllText(Path.Combine(_dir, "UploadPZ.log")));
         }
     }
