@@ -162,9 +162,11 @@ namespace UploadPZ
                 }
                 catch (Exception ex)
                 {
-                    // Errors are written only to the log file, so without tracing they are lost.
-                    // The process still exits with code 0.
+                    // Errors go to the log file when tracing is on, and always to the console and
+                    // the exit code.
                     Log(ex.Message + Environment.NewLine + string.Join(" ", args));
+                    Console.WriteLine(ex.Message);
+                    Environment.ExitCode = 1;
                     return;
                 }
                 finally
