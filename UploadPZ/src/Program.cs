@@ -112,9 +112,9 @@ namespace UploadPZ
                     //#6
                     var uploadPath = args[index++]; // Verzeichnis auf dem Server, die Daten werden nach [uploadpath]\Dateien abgelegt
                     
-                    using (var lokeGlobal = GetGlobalProjectData(logic, dbProd))
+                    using (var lohnGlobal = GetGlobalProjectData(logic, dbProd))
                     {
-                        if (lokeGlobal != null)
+                        if (lohnGlobal != null)
                         {
                             Log("Global");
 
@@ -125,7 +125,7 @@ namespace UploadPZ
                                 
                                 //#8 DAtum bis
                                 var bis = DateTime.Parse(args[index]);
-                                lokeGlobal.DoUploadHybrid(projId, hybridUploadMode, uploadPath, vom, bis, string.Empty, true);
+                                lohnGlobal.DoUploadHybrid(projId, hybridUploadMode, uploadPath, vom, bis, string.Empty, true);
                             }
                             else if (modus == "partInitial")
                             {
@@ -143,7 +143,7 @@ namespace UploadPZ
 
                                 // This branch always passes false as the upload-mode flag and
                                 // ignores the parsed argument #3.
-                                lokeGlobal.DoUploadHybrid(projId, false, uploadPath, vonInitial, bisInitial, btest, bInitial);
+                                lohnGlobal.DoUploadHybrid(projId, false, uploadPath, vonInitial, bisInitial, btest, bInitial);
                             }
                             else
                             {
@@ -153,7 +153,7 @@ namespace UploadPZ
                                 //#8
                                 var bTest = args.Length > index ? args[index] : string.Empty;
                                 Console.WriteLine("Aufruf Upload");
-                                lokeGlobal.DoUploadHybrid(hybridUploadMode, projId, uploadPath, stichtag, bTest);
+                                lohnGlobal.DoUploadHybrid(hybridUploadMode, projId, uploadPath, stichtag, bTest);
                             }
                         }
                         else
