@@ -15,9 +15,9 @@ namespace euBP
         /// line per record, ordered by personnel number and date. The connection authenticates as
         /// the user running the program; an empty database name takes the server's default.
         /// </summary>
-        public Erstellung(string Servername, string sv10, string Employees, uint Mandant, int Year_Start, int Year_End, DateTime Date_Start, DateTime Date_End, List<string> Empl_List)
+        public Erstellung(string Servername, string Database, string ExportFile, uint Mandant, int Year_Start, int Year_End, DateTime Date_Start, DateTime Date_End, List<string> Empl_List)
         {
-            var builder = new NpgsqlConnectionStringBuilder { Host = Servername, Database = sv10 };
+            var builder = new NpgsqlConnectionStringBuilder { Host = Servername, Database = Database };
             using (var connection = new NpgsqlConnection(builder.ConnectionString))
             using (var command = new NpgsqlCommand(
                 "SELECT mandant, personalnummer, name, jahr, datum, lohnart, betrag FROM abrechnung " +
@@ -33,7 +33,7 @@ namespace euBP
                 connection.Open();
 
                 using (var reader = command.ExecuteReader())
-                using (var writer = new StreamWriter(Employees))
+                using (var writer = new StreamWriter(ExportFile))
                 {
                     writer.WriteLine(String.Join(";", Enumerable.Range(0, reader.FieldCount).Select(reader.GetName)));
                     var werte = new object[reader.FieldCount];

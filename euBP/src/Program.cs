@@ -15,11 +15,11 @@ namespace euBP
             if (args.Length == 8)
             {
                 var Servername = args[t++];
-                var sv10 = args[t++];
+                var Database = args[t++];
 
-                if (bool.TryParse(sv10, out ServerV10))
+                if (bool.TryParse(Database, out ServerV10))
                 {
-                    sv10 = String.Empty;
+                    Database = String.Empty;
                 }
 
                 var Mandant = uint.Parse(args[t++]);
@@ -30,12 +30,12 @@ namespace euBP
                 var Year_End = int.Parse(Year[1]);
                 var Date_Start = DateTime.Parse(args[t++]);
                 var Date_End = DateTime.Parse(args[t++]);
-                var Employees = args[t++];
+                var ExportFile = args[t++];
                 // An empty last argument yields a list with one empty entry.
                 List<string> Empl_List = args[t].Split(';').ToList();
                 try
                 {
-                    new Erstellung(Servername, sv10, Employees, Mandant, Year_Start, Year_End, Date_Start, Date_End, Empl_List);
+                    new Erstellung(Servername, Database, ExportFile, Mandant, Year_Start, Year_End, Date_Start, Date_End, Empl_List);
                 }
                 catch (Exception ex)
                 {
