@@ -194,10 +194,7 @@ namespace UploadPZ
             _Lib = new rconnect.BOLibrary();
             _Lib.OpenMode = OpenMode.OPENMODE_NORMAL;
 
-            if (_Lib.Open(string.Empty, string.Empty, new DatabaseInformation(logic, nameDb)))
-            {
-            }
-            else
+            if (!_Lib.Open(string.Empty, string.Empty, new DatabaseInformation(logic, nameDb)))
             {
                 Log("Failed to open the library.");
                 Console.WriteLine("Failed to open the library.");
